@@ -1,0 +1,63 @@
+using std;
+
+namespace AndroidProc
+{
+	public partial class AdbService
+	{
+		private DeviceBaseInfo m_device;
+
+		/// <summary>
+		/// A one-byte native flag that AdbCommandStop sets to 1. It stays null if the allocation
+		/// returned null.
+		/// </summary>
+		private unsafe bool* m_IsStop;
+
+		public unsafe AdbService(DeviceBaseInfo device)
+		{
+			m_device = device;
+			bool* ptr = (bool*)Module1.@new(1u);
+			bool* iSStop;
+			if (ptr != null)
+			{
+				*(sbyte*)ptr = 0;
+				iSStop = ptr;
+			}
+			else
+			{
+				iSStop = null;
+			}
+			m_IsStop = iSStop;
+		}
+
+		public AdbSdkError AdbLaunch(string param, string outBuf, int iLenOfBuf, uint nTimeout, uint nMaxOutput)
+		{
+			// Returns success without using any argument.
+			return AdbSdkError.ERROR_STATUS_SUCCESS;
+		}
+
+		public AdbSdkError AdbDownloadFileFromDevice(string remote_path, string local_path)
+		{
+			// Both download variants use a fixed 30000 timeout.
+			return AdbPullFileWithTimeOut(remote_path, local_path, 30000u);
+		}
+
+		public AdbSdkError AdbDownloadFileFromDeviceEx(string remote_path, string local_path)
+		{
+			return AdbPullFileWithTimeOutEx(remote_path, local_path, 30000u);
+		}
+
+		public unsafe AdbSdkError AdbKillService()
+		{
+			AndroidProcLog.Info("AS", "kill adb service start");
+			Module1.AdbKillDaemon(0);
+			AndroidProcLog.Info("AS", "kill adb service end");
+			return AdbSdkError.ERROR_STATUS_SUCCESS;
+		}
+
+		public unsafe AdbSdkError AdbCommandStop()
+		{
+			*(sbyte*)(void*)m_IsStop = 1;
+			return AdbSdkError.ERROR_STATUS_SUCCESS;
+		}
+	}
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Text;
+using std;
+
+internal class StringConverter
+{
+	/// <summary>
+	/// A heap pointer is read at offset 0 when the capacity field at offset 20 is 8 or more;
+	/// otherwise the buffer is inline. The text must be null-terminated.
+	/// </summary>
+	public unsafe static string ToCSharpString(eu* src)
+	{
+		char* ptr = (char*)src;
+		if (*(uint*)((nint)src + 20) >= 8u)
+		{
+			ptr = *(char**)src;
+		}
+		return new string(ptr);
+	}
+
+	/// <summary>
+	/// Copies the byte count at offset 16 and decodes it with the given code page.
+	/// </summary>
+	public unsafe static string ToCSharpString(dr* src, uint codePage)
+	{
+		uint num = *(uint*)((nint)src + 16);
+		if (num == 0)
+		{
+			// A length of 0 returns an empty string before the code page is checked, so no
+			// unsupported-code-page exception is thrown.
+			return System.String.Empty;
+		}
+		uint num2 = num;
+		byte[] array = new byte[(int)num2];
+		uint num3 = 0u;
+		if (num3 < num2)
+		{
+			dr* ptr = (dr*)((nint)src + 20);
+			sbyte* ptr2;
+			do
+			{
+				ptr2 = (sbyte*)src;
+				// A capacity of 16 or more means the bytes live behind a pointer at offset 0.
+				if (*(uint*)ptr >= 16u)
+				{
+					ptr2 = *(sbyte**)src;
+				}
+				array[(int)num3] = (byte)(*(sbyte*)((nint)ptr2 + (nint)num3));
+				num3++;
+			}
+			while (num3 < num2);
+		}
+		string result;
+		switch (codePage)
+		{
+		// Only 65000, 65001 and 0 are supported; any other code page throws.
+		default:
+			throw new Exception("编码转换未实现");
+		case 65000u:
+			result = System.Text.Encoding.UTF7.GetString(array);
+			break;
+		case 65001u:
+			result = System.Text.Encoding.UTF8.GetString(array);
+			break;
+		case 0u:
+			result = System.Text.Encoding.ASCII.GetString(array);
+			break;
+		}
+		return result;
+	}
+}

@@ -1,0 +1,38 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace std
+{
+	[NativeCppClass]
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct exception_ptr
+	{
+		/// <summary>
+		/// Copy and destroy go through native helpers; the 8-byte layout must match the native
+		/// type.
+		/// </summary>
+		[SpecialName]
+		public unsafe static void MarshalCopy(exception_ptr* A_0, exception_ptr* A_1)
+		{
+			Module1.__ExceptionPtrCopy(A_0, A_1);
+		}
+
+		[SpecialName]
+		public unsafe static void MarshalDestroy(exception_ptr* A_0)
+		{
+			Module1.__ExceptionPtrDestroy(A_0);
+		}
+	}
+
+	[NativeCppClass]
+	internal struct opaque_struct
+	{
+		/// <summary>
+		/// The copy is empty, so copying moves no state.
+		/// </summary>
+		[SpecialName]
+		public unsafe static void MarshalCopy(opaque_struct* A_0, opaque_struct* A_1)
+		{
+		}
+	}
+}
