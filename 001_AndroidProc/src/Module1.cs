@@ -1,7 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using AndroidProc;
 
 internal partial class Module1
 {
@@ -33,6 +40,55 @@ internal partial class Module1
 	internal static void UninitializeExitLock()
 	{
 		cro();
+	}
+
+	/// <summary>
+	/// The lock that guards the exit lists; null until crn creates it.
+	/// </summary>
+	private static object s_exitLock;
+
+	internal static void crn()
+	{
+		s_exitLock = new object();
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool crm()
+	{
+		return s_exitLock != null;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool crr()
+	{
+		Monitor.Enter(s_exitLock);
+		return true;
+	}
+
+	internal static void crq()
+	{
+		Monitor.Exit(s_exitLock);
+	}
+
+	internal static void cro()
+	{
+		s_exitLock = null;
+	}
+
+	/// <summary>
+	/// Windows' pointer encoding has no counterpart here, so the pointer is returned unchanged.
+	/// </summary>
+	internal unsafe static void* EncodePointer(void* ptr)
+	{
+		return ptr;
+	}
+
+	/// <summary>
+	/// Returns the pointer unchanged, as EncodePointer leaves it.
+	/// </summary>
+	internal unsafe static void* DecodePointer(void* ptr)
+	{
+		return ptr;
 	}
 
 	[SecurityCritical]
@@ -123,6 +179,18 @@ internal partial class Module1
 		return (cs != null) ? 0 : (-1);
 	}
 
+	internal unsafe static delegate*<void>* aic;
+
+	internal unsafe static delegate*<void>* aig;
+
+	internal static uint aid;
+
+	internal unsafe static delegate*<void>* __onexitbegin_app_domain;
+
+	internal unsafe static delegate*<void>* __onexitend_app_domain;
+
+	internal static uint __exit_list_size_app_domain;
+
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static int _initatexit_m()
@@ -172,5 +240,233 @@ internal partial class Module1
 		RuntimeMethodHandle runtimeMethodHandle = GetThisModuleHandle().ResolveMethodHandle((int)methodToken);
 		IntPtr functionPointer = runtimeMethodHandle.GetFunctionPointer();
 		return (delegate*<void*>)functionPointer.ToPointer();
+	}
+
+	internal unsafe static void bom(Json.Value* A_0, Json.Value* A_1)
+	{
+		*A_0 = *A_1;
+	}
+
+	internal unsafe static void bon(Json.Value* A_0)
+	{
+		*A_0 = default(Json.Value);
+	}
+
+	internal unsafe static void __ExceptionPtrCopy(std.exception_ptr* A_0, std.exception_ptr* A_1)
+	{
+		*A_0 = *A_1;
+	}
+
+	internal unsafe static void __ExceptionPtrDestroy(std.exception_ptr* A_0)
+	{
+		*A_0 = default(std.exception_ptr);
+	}
+
+	/// <summary>
+	/// Native memory of the given number of bytes.
+	/// </summary>
+	internal unsafe static void* @new(uint size)
+	{
+		return NativeMemory.Alloc(size);
+	}
+
+	/// <summary>
+	/// Runs adb from PATH with the given arguments and waits at most timeout milliseconds (0: until
+	/// adb ends). adb is killed when the time runs out or when *isStop is set (isStop may be null).
+	/// output is what adb wrote to stdout; adb's messages on stdout and stderr give the error code.
+	/// </summary>
+	internal unsafe static AdbSdkError AdbRun(string arguments, uint timeout, bool* isStop, out string output)
+	{
+		output = "";
+		if (isStop != null && *isStop)
+		{
+			return AdbSdkError.ERROR_STATUS_FAILURE;
+		}
+		ProcessStartInfo startInfo = new ProcessStartInfo("adb", arguments);
+		startInfo.UseShellExecute = false;
+		startInfo.RedirectStandardOutput = true;
+		startInfo.RedirectStandardError = true;
+		Process process;
+		try
+		{
+			process = Process.Start(startInfo);
+		}
+		catch (Exception)
+		{
+			return AdbSdkError.ERROR_PROCESS_CREATE;
+		}
+		using (process)
+		{
+			Task<string> stdout = process.StandardOutput.ReadToEndAsync();
+			Task<string> stderr = process.StandardError.ReadToEndAsync();
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!process.WaitForExit(20))
+			{
+				AdbSdkError result = AdbSdkError.ERROR_STATUS_SUCCESS;
+				if (isStop != null && *isStop)
+				{
+					result = AdbSdkError.ERROR_STATUS_FAILURE;
+				}
+				else if (timeout != 0 && watch.ElapsedMilliseconds >= timeout)
+				{
+					result = AdbSdkError.ERROR_STATUS_TIMEOUT;
+				}
+				if (result != AdbSdkError.ERROR_STATUS_SUCCESS)
+				{
+					process.Kill(true);
+					process.WaitForExit();
+					return result;
+				}
+			}
+			output = stdout.Result;
+			string messages = output + stderr.Result;
+			if (process.ExitCode == 0)
+			{
+				return AdbSdkError.ERROR_STATUS_SUCCESS;
+			}
+			if (Regex.IsMatch(messages, "device '.*' not found|no devices/emulators found"))
+			{
+				return AdbSdkError.ERROR_DEVICE_NOT_EXIST;
+			}
+			if (Regex.IsMatch(messages, "remote object '.*' does not exist"))
+			{
+				return AdbSdkError.ERROR_FILE_NONEXIST;
+			}
+			if (messages.Contains("cannot create file/directory"))
+			{
+				return AdbSdkError.ERROR_PATH_NOT_EXIST;
+			}
+			if (messages.Contains("unknown command"))
+			{
+				return AdbSdkError.ERROR_UNKNOW_COMMAND;
+			}
+			return AdbSdkError.ERROR_STATUS_FAILURE;
+		}
+	}
+
+	internal unsafe static AdbSdkError AdbKillDaemon(int timeout)
+	{
+		return AdbRun("kill-server", (uint)timeout, null, out _);
+	}
+
+	private static Thread s_listenThread;
+
+	private static ManualResetEvent s_listenStop;
+
+	/// <summary>
+	/// Looks at adb's device list at once, returning the failure of that first look, then about
+	/// once a second on a background thread until StopListenAndroidDevice.
+	/// </summary>
+	internal static AdbSdkError StartListenAndroidDevice(DeviceCallbackChangedEventHandler callback)
+	{
+		Dictionary<string, string> states = new Dictionary<string, string>();
+		AdbSdkError result = ListenAndroidDevice(callback, states);
+		if (result != AdbSdkError.ERROR_STATUS_SUCCESS)
+		{
+			return result;
+		}
+		ManualResetEvent stop = new ManualResetEvent(false);
+		s_listenStop = stop;
+		s_listenThread = new Thread(() =>
+		{
+			while (!stop.WaitOne(1000))
+			{
+				ListenAndroidDevice(callback, states);
+			}
+		});
+		s_listenThread.IsBackground = true;
+		s_listenThread.Start();
+		return result;
+	}
+
+	internal static void StopListenAndroidDevice()
+	{
+		if (s_listenThread != null)
+		{
+			s_listenStop.Set();
+			s_listenThread.Join();
+			s_listenThread = null;
+		}
+	}
+
+	/// <summary>
+	/// Reports every serial whose status changed since the last look, as DeviceListenerMessage
+	/// JSON, and keeps the new statuses in states.
+	/// </summary>
+	private unsafe static AdbSdkError ListenAndroidDevice(DeviceCallbackChangedEventHandler callback, Dictionary<string, string> states)
+	{
+		AdbSdkError result = AdbRun("devices", 10000u, null, out string output);
+		if (result != AdbSdkError.ERROR_STATUS_SUCCESS)
+		{
+			return result;
+		}
+		Dictionary<string, string> current = new Dictionary<string, string>();
+		foreach (string line in output.Split('\n'))
+		{
+			string[] fields = line.Trim().Split('\t');
+			if (fields.Length == 2)
+			{
+				current[fields[0]] = DeviceStatusName(fields[1]);
+			}
+		}
+		foreach (string serial in states.Keys.Union(current.Keys).ToList())
+		{
+			string oldStatus;
+			string newStatus;
+			if (!states.TryGetValue(serial, out oldStatus))
+			{
+				oldStatus = nameof(DeviceStatus.NotConnect);
+			}
+			if (!current.TryGetValue(serial, out newStatus))
+			{
+				newStatus = nameof(DeviceStatus.NotConnect);
+			}
+			if (oldStatus == newStatus)
+			{
+				continue;
+			}
+			DeviceListenerMessage msg = new DeviceListenerMessage();
+			msg.ActualSerial = serial;
+			msg.KeySerial = serial;
+			msg.OldStatus = oldStatus;
+			msg.NewStatus = newStatus;
+			if (newStatus == nameof(DeviceStatus.AuthoredConnect))
+			{
+				msg.Manufacturer = GetDeviceProp(serial, "ro.product.manufacturer");
+				msg.Model = GetDeviceProp(serial, "ro.product.model");
+				msg.OSVersion = GetDeviceProp(serial, "ro.build.version.release");
+			}
+			if (newStatus == nameof(DeviceStatus.NotConnect))
+			{
+				states.Remove(serial);
+			}
+			else
+			{
+				states[serial] = newStatus;
+			}
+			callback(JsonSerializer.Serialize(msg));
+		}
+		return result;
+	}
+
+	private static string DeviceStatusName(string adbState)
+	{
+		switch (adbState)
+		{
+		case "device":
+			return nameof(DeviceStatus.AuthoredConnect);
+		case "unauthorized":
+			return nameof(DeviceStatus.UnauthoredConnect);
+		case "offline":
+			return nameof(DeviceStatus.OfflineConnect);
+		default:
+			return nameof(DeviceStatus.AdbConnect);
+		}
+	}
+
+	private unsafe static string GetDeviceProp(string serial, string name)
+	{
+		AdbRun("-s " + serial + " shell getprop " + name, 10000u, null, out string value);
+		return value.Trim();
 	}
 }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using std;
 
 namespace AndroidProc
@@ -29,10 +31,9 @@ namespace AndroidProc
 			m_IsStop = iSStop;
 		}
 
-		public AdbSdkError AdbLaunch(string param, string outBuf, int iLenOfBuf, uint nTimeout, uint nMaxOutput)
+		public unsafe AdbSdkError AdbLaunch(string param, string outBuf, int iLenOfBuf, uint nTimeout, uint nMaxOutput)
 		{
-			// Returns success without using any argument.
-			return AdbSdkError.ERROR_STATUS_SUCCESS;
+			return Module1.AdbRun("-s " + m_device.Serial + " " + param, nTimeout, m_IsStop, out _);
 		}
 
 		public AdbSdkError AdbDownloadFileFromDevice(string remote_path, string local_path)
@@ -44,6 +45,27 @@ namespace AndroidProc
 		public AdbSdkError AdbDownloadFileFromDeviceEx(string remote_path, string local_path)
 		{
 			return AdbPullFileWithTimeOutEx(remote_path, local_path, 30000u);
+		}
+
+		private unsafe AdbSdkError AdbPullFileWithTimeOut(string remote_path, string local_path, uint timeout)
+		{
+			return Module1.AdbRun("-s " + m_device.Serial + " pull \"" + remote_path + "\" \"" + local_path + "\"", timeout, m_IsStop, out _);
+		}
+
+		/// <summary>
+		/// Creates the local file's folder when it is missing, then pulls as AdbPullFileWithTimeOut.
+		/// </summary>
+		private AdbSdkError AdbPullFileWithTimeOutEx(string remote_path, string local_path, uint timeout)
+		{
+			try
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(local_path)));
+			}
+			catch (Exception)
+			{
+				return AdbSdkError.ERROR_DIR_CREATE;
+			}
+			return AdbPullFileWithTimeOut(remote_path, local_path, timeout);
 		}
 
 		public unsafe AdbSdkError AdbKillService()

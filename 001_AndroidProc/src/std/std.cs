@@ -35,4 +35,23 @@ namespace std
 		{
 		}
 	}
+
+	/// <summary>
+	/// A native wide string as StringConverter reads it: the text inline or a pointer at 0, the
+	/// length at 16 and the capacity at 20.
+	/// </summary>
+	[NativeCppClass]
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct eu
+	{
+	}
+
+	/// <summary>
+	/// A native byte string with the same layout as eu.
+	/// </summary>
+	[NativeCppClass]
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct dr
+	{
+	}
 }

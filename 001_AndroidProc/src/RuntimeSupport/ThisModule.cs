@@ -1,0 +1,9 @@
+namespace RuntimeSupport
+{
+	/// <summary>
+	/// Names this module for Module1.GetThisModuleHandle.
+	/// </summary>
+	internal class ThisModule
+	{
+	}
+}
