@@ -153,7 +153,7 @@ internal partial class Module1
 							IntPtr ptr2 = new IntPtr(point);
 							// After a failed grow, it retries with just room for a few more slots
 							// before giving up.
-							IntPtr intPtr2 = Marshal.ReAllocHGlobal(ptr2, new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+							IntPtr intPtr2 = Marshal.ReAllocHGlobal(ptr2, new IntPtr((int)(*__pexit_list_size * 4 + 16)));
 							point2 = (void*)((nint)intPtr2.ToPointer() - (nint)point + (nint)point2);
 							point = intPtr2.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 4;

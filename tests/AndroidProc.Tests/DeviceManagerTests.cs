@@ -61,15 +61,17 @@ namespace AndroidProc.Tests
 		}
 
 		[Fact]
-		public void RemovingTheCurrentDeviceMakesTheNextCurrentAndTheLastLeavesNone()
+		public void RemovingDevicesRaisesDisconnectedAndMakesTheNextCurrentAndTheLastLeavesNone()
 		{
 			Add("A", DeviceStatus.AuthoredConnect);
 			Add("B", DeviceStatus.AuthoredConnect);
+			Add("C", DeviceStatus.AuthoredConnect);
 			DeviceBaseInfo removed = m_manager.CurrentDevice;
 			m_events.Clear();
 
+			m_manager.DeleteDevice("C");
 			m_manager.DeleteDevice("A");
-			Assert.Equal(new[] { "Active B", "Disconnected A" }, m_events);
+			Assert.Equal(new[] { "Disconnected C", "Active B", "Disconnected A" }, m_events);
 			Assert.Equal(DeviceStatus.NotConnect, removed.Status);
 			Assert.Equal("B", m_manager.CurrentDevice.Serial);
 

@@ -210,9 +210,10 @@ namespace AndroidProc
 					{
 						// The replacement is the first entry in dictionary order, with no
 						// priority.
-						DeviceBaseInfo value = Enumerable.FirstOrDefault(m_devices).Value;
+						KeyValuePair<string, DeviceBaseInfo> first = Enumerable.FirstOrDefault(m_devices);
+						DeviceBaseInfo value = first.Value;
 						m_currentDevice = value;
-						raise_ActiveDeviceChangedEvent(this, new DeviceBaseInfoEventArgs(value.Serial, value));
+						raise_ActiveDeviceChangedEvent(this, new DeviceBaseInfoEventArgs(first.Key, value));
 						AndroidProcLog.Info("DM", "delete current device, acive deviceChanged");
 					}
 					else
@@ -220,10 +221,9 @@ namespace AndroidProc
 						m_currentDevice = null;
 						AndroidProcLog.Info("DM", "clear current device");
 					}
-					// Disconnected is raised only when the removed device was the current one.
-					raise_DeviceDisconnectedEvent(this, new DeviceBaseInfoEventArgs(key, deviceBaseInfo));
-					AndroidProcLog.Info("DM", "Disconnected device event");
 				}
+				raise_DeviceDisconnectedEvent(this, new DeviceBaseInfoEventArgs(key, deviceBaseInfo));
+				AndroidProcLog.Info("DM", "Disconnected device event");
 				AndroidProcLog.Info("DM", "delete device ennd");
 			}
 		}
