@@ -18,9 +18,9 @@ internal partial class Module1
 	internal static bool ReleaseExitLock()
 	{
 		bool result = false;
-		if (crm())
+		if (ExitLockExists())
 		{
-			crq();
+			LeaveExitLock();
 			result = true;
 		}
 		return result;
@@ -31,46 +31,46 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool InitializeExitLock()
 	{
-		crn();
-		return crm();
+		CreateExitLock();
+		return ExitLockExists();
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void UninitializeExitLock()
 	{
-		cro();
+		DestroyExitLock();
 	}
 
 	/// <summary>
-	/// The lock that guards the exit lists; null until crn creates it.
+	/// The lock that guards the exit lists; null until CreateExitLock creates it.
 	/// </summary>
 	private static object s_exitLock;
 
-	internal static void crn()
+	internal static void CreateExitLock()
 	{
 		s_exitLock = new object();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool crm()
+	internal static bool ExitLockExists()
 	{
 		return s_exitLock != null;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool crr()
+	internal static bool EnterExitLock()
 	{
 		Monitor.Enter(s_exitLock);
 		return true;
 	}
 
-	internal static void crq()
+	internal static void LeaveExitLock()
 	{
 		Monitor.Exit(s_exitLock);
 	}
 
-	internal static void cro()
+	internal static void DestroyExitLock()
 	{
 		s_exitLock = null;
 	}
@@ -94,78 +94,75 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
 	{
-		bool flag = true;
-		delegate*<void> cs = null;
+		delegate*<void> stored = null;
 		if (func == null)
 		{
 			return -1;
 		}
 		// The lock is released in the finally block, so every path after this check must stay
 		// inside the try.
-		if (crr() == flag)
+		if (EnterExitLock())
 		{
 			try
 			{
 				try
 				{
-					void* point = DecodePointer(*__ponexitbegin_e);
-					void* point2 = DecodePointer(*__ponexitend_e);
-					// The byte distance between begin and end; with 4-byte slots, num >> 2 is the
+					void* begin = DecodePointer(*__ponexitbegin_e);
+					void* end = DecodePointer(*__ponexitend_e);
+					// The byte distance between begin and end; with 4-byte slots, usedBytes >> 2 is the
 					// number of stored entries.
-					int num = (int)((nint)point2 - (nint)point);
+					int usedBytes = (int)((nint)end - (nint)begin);
 					// Grows only when the slot count is at least the capacity minus one.
-					if (*__pexit_list_size - 1 < ((uint)num >> 2))
+					if (*__pexit_list_size - 1 < ((uint)usedBytes >> 2))
 					{
 						try
 						{
 							// The grow size is capped at 2048 bytes. With a capacity of 32 slots,
-							// num2 is 128, so the new size is 256 bytes.
-							uint num2 = *__pexit_list_size * 4;
-							uint num3;
-							if (num2 < 2048u)
+							// sizeBytes is 128, so the new size is 256 bytes.
+							uint sizeBytes = *__pexit_list_size * 4;
+							uint growBytes;
+							if (sizeBytes < 2048u)
 							{
-								num3 = num2;
+								growBytes = sizeBytes;
 							}
 							else
 							{
-								num3 = 2048u;
+								growBytes = 2048u;
 							}
-							IntPtr ptr = new IntPtr(point);
-							IntPtr intPtr = Marshal.ReAllocHGlobal(ptr, new IntPtr((int)(num2 + num3)));
+							IntPtr block = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(sizeBytes + growBytes)));
 							// End is rebuilt from the byte offset because ReAllocHGlobal may move
 							// the block.
-							point2 = (void*)((nint)intPtr.ToPointer() + num);
-							point = intPtr.ToPointer();
-							uint num5 = *__pexit_list_size;
-							uint num6;
-							if (512u < num5)
+							end = (void*)((nint)block.ToPointer() + usedBytes);
+							begin = block.ToPointer();
+							uint size = *__pexit_list_size;
+							uint growSlots;
+							if (512u < size)
 							{
-								num6 = 512u;
+								growSlots = 512u;
 							}
 							else
 							{
-								num6 = num5;
+								growSlots = size;
 							}
-							*__pexit_list_size = num5 + num6;
+							*__pexit_list_size = size + growSlots;
 						}
 						catch (OutOfMemoryException)
 						{
-							IntPtr ptr2 = new IntPtr(point);
 							// After a failed grow, it retries with just room for a few more slots
 							// before giving up.
-							IntPtr intPtr2 = Marshal.ReAllocHGlobal(ptr2, new IntPtr((int)(*__pexit_list_size * 4 + 16)));
-							point2 = (void*)((nint)intPtr2.ToPointer() - (nint)point + (nint)point2);
-							point = intPtr2.ToPointer();
+							IntPtr block = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
+							end = (void*)((nint)block.ToPointer() - (nint)begin + (nint)end);
+							begin = block.ToPointer();
 							*__pexit_list_size = *__pexit_list_size + 4;
 						}
 					}
-					*(delegate*<void>*)point2 = func;
+					*(delegate*<void>*)end = func;
 					// Each entry is assumed to take 4 bytes, matching the >> 2 and * 4 arithmetic
 					// above.
-					point2 = (void*)((nint)point2 + 4);
-					cs = func;
-					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(point);
-					*__ponexitend_e = (delegate*<void>*)EncodePointer(point2);
+					end = (void*)((nint)end + 4);
+					stored = func;
+					*__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
+					*__ponexitend_e = (delegate*<void>*)EncodePointer(end);
 				}
 				catch (OutOfMemoryException)
 				{
@@ -176,14 +173,14 @@ internal partial class Module1
 				ReleaseExitLock();
 			}
 		}
-		return (cs != null) ? 0 : (-1);
+		return (stored != null) ? 0 : (-1);
 	}
 
-	internal unsafe static delegate*<void>* aic;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
 
-	internal unsafe static delegate*<void>* aig;
+	internal unsafe static delegate*<void>* __onexitend_m;
 
-	internal static uint aid;
+	internal static uint __exit_list_size;
 
 	internal unsafe static delegate*<void>* __onexitbegin_app_domain;
 
@@ -195,16 +192,15 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
-		if (InitializeExitLock() == flag)
+		if (InitializeExitLock())
 		{
 			// 128 bytes give 32 slots of 4 bytes, which matches the size of 32 stored below.
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			aic = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
 			// Begin equals end, so the list starts empty.
-			aig = aic;
-			aid = 32u;
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;
@@ -214,8 +210,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
-		if (InitializeExitLock() == flag)
+		if (InitializeExitLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
