@@ -237,24 +237,24 @@ internal partial class Module1
 		return (delegate*<void*>)functionPointer.ToPointer();
 	}
 
-	internal unsafe static void bom(Json.Value* A_0, Json.Value* A_1)
+	internal unsafe static void JsonValueCopy(Json.Value* dest, Json.Value* src)
 	{
-		*A_0 = *A_1;
+		*dest = *src;
 	}
 
-	internal unsafe static void bon(Json.Value* A_0)
+	internal unsafe static void JsonValueDestroy(Json.Value* value)
 	{
-		*A_0 = default(Json.Value);
+		*value = default(Json.Value);
 	}
 
-	internal unsafe static void __ExceptionPtrCopy(std.exception_ptr* A_0, std.exception_ptr* A_1)
+	internal unsafe static void __ExceptionPtrCopy(std.exception_ptr* dest, std.exception_ptr* src)
 	{
-		*A_0 = *A_1;
+		*dest = *src;
 	}
 
-	internal unsafe static void __ExceptionPtrDestroy(std.exception_ptr* A_0)
+	internal unsafe static void __ExceptionPtrDestroy(std.exception_ptr* value)
 	{
-		*A_0 = default(std.exception_ptr);
+		*value = default(std.exception_ptr);
 	}
 
 	/// <summary>

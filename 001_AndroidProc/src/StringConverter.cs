@@ -9,47 +9,46 @@ internal class StringConverter
 	/// A heap pointer is read at offset 0 when the capacity field at offset 20 is 8 or more;
 	/// otherwise the buffer is inline. The text must be null-terminated.
 	/// </summary>
-	public unsafe static string ToCSharpString(eu* src)
+	public unsafe static string ToCSharpString(wstring* src)
 	{
-		char* ptr = (char*)src;
+		char* text = (char*)src;
 		if (*(uint*)((nint)src + 20) >= 8u)
 		{
-			ptr = *(char**)src;
+			text = *(char**)src;
 		}
-		return new string(ptr);
+		return new string(text);
 	}
 
 	/// <summary>
 	/// Copies the byte count at offset 16 and decodes it with the given code page.
 	/// </summary>
-	public unsafe static string ToCSharpString(dr* src, uint codePage)
+	public unsafe static string ToCSharpString(@string* src, uint codePage)
 	{
-		uint num = *(uint*)((nint)src + 16);
-		if (num == 0)
+		uint length = *(uint*)((nint)src + 16);
+		if (length == 0)
 		{
 			// A length of 0 returns an empty string before the code page is checked, so no
 			// unsupported-code-page exception is thrown.
 			return System.String.Empty;
 		}
-		uint num2 = num;
-		byte[] array = new byte[(int)num2];
-		uint num3 = 0u;
-		if (num3 < num2)
+		byte[] array = new byte[length];
+		uint index = 0u;
+		if (index < length)
 		{
-			dr* ptr = (dr*)((nint)src + 20);
-			sbyte* ptr2;
+			uint* capacity = (uint*)((nint)src + 20);
+			sbyte* bytes;
 			do
 			{
-				ptr2 = (sbyte*)src;
+				bytes = (sbyte*)src;
 				// A capacity of 16 or more means the bytes live behind a pointer at offset 0.
-				if (*(uint*)ptr >= 16u)
+				if (*capacity >= 16u)
 				{
-					ptr2 = *(sbyte**)src;
+					bytes = *(sbyte**)src;
 				}
-				array[(int)num3] = (byte)(*(sbyte*)((nint)ptr2 + (nint)num3));
-				num3++;
+				array[index] = (byte)bytes[index];
+				index++;
 			}
-			while (num3 < num2);
+			while (index < length);
 		}
 		string result;
 		switch (codePage)

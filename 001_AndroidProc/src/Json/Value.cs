@@ -12,15 +12,15 @@ namespace Json
 		/// helpers.
 		/// </summary>
 		[SpecialName]
-		public unsafe static void MarshalCopy(Value* A_0, Value* A_1)
+		public unsafe static void MarshalCopy(Value* dest, Value* src)
 		{
-			Module1.bom(A_0, A_1);
+			Module1.JsonValueCopy(dest, src);
 		}
 
 		[SpecialName]
-		public unsafe static void MarshalDestroy(Value* A_0)
+		public unsafe static void MarshalDestroy(Value* value)
 		{
-			Module1.bon(A_0);
+			Module1.JsonValueDestroy(value);
 		}
 	}
 }

@@ -12,15 +12,15 @@ namespace std
 		/// type.
 		/// </summary>
 		[SpecialName]
-		public unsafe static void MarshalCopy(exception_ptr* A_0, exception_ptr* A_1)
+		public unsafe static void MarshalCopy(exception_ptr* dest, exception_ptr* src)
 		{
-			Module1.__ExceptionPtrCopy(A_0, A_1);
+			Module1.__ExceptionPtrCopy(dest, src);
 		}
 
 		[SpecialName]
-		public unsafe static void MarshalDestroy(exception_ptr* A_0)
+		public unsafe static void MarshalDestroy(exception_ptr* value)
 		{
-			Module1.__ExceptionPtrDestroy(A_0);
+			Module1.__ExceptionPtrDestroy(value);
 		}
 	}
 
@@ -31,7 +31,7 @@ namespace std
 		/// The copy is empty, so copying moves no state.
 		/// </summary>
 		[SpecialName]
-		public unsafe static void MarshalCopy(opaque_struct* A_0, opaque_struct* A_1)
+		public unsafe static void MarshalCopy(opaque_struct* dest, opaque_struct* src)
 		{
 		}
 	}
@@ -42,16 +42,16 @@ namespace std
 	/// </summary>
 	[NativeCppClass]
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct eu
+	internal struct wstring
 	{
 	}
 
 	/// <summary>
-	/// A native byte string with the same layout as eu.
+	/// A native byte string with the same layout as wstring.
 	/// </summary>
 	[NativeCppClass]
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct dr
+	internal struct @string
 	{
 	}
 }
