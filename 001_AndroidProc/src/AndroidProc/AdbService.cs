@@ -17,18 +17,12 @@ namespace AndroidProc
 		public unsafe AdbService(DeviceBaseInfo device)
 		{
 			m_device = device;
-			bool* ptr = (bool*)Module1.@new(1u);
-			bool* iSStop;
-			if (ptr != null)
+			bool* isStop = (bool*)Module1.@new(1u);
+			if (isStop != null)
 			{
-				*(sbyte*)ptr = 0;
-				iSStop = ptr;
+				*isStop = false;
 			}
-			else
-			{
-				iSStop = null;
-			}
-			m_IsStop = iSStop;
+			m_IsStop = isStop;
 		}
 
 		public unsafe AdbSdkError AdbLaunch(string param, string outBuf, int iLenOfBuf, uint nTimeout, uint nMaxOutput)
@@ -78,7 +72,7 @@ namespace AndroidProc
 
 		public unsafe AdbSdkError AdbCommandStop()
 		{
-			*(sbyte*)(void*)m_IsStop = 1;
+			*m_IsStop = true;
 			return AdbSdkError.ERROR_STATUS_SUCCESS;
 		}
 	}

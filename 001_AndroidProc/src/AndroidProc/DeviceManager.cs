@@ -52,9 +52,9 @@ namespace AndroidProc
 		}
 
 		[SpecialName]
-		protected virtual void raise_DeviceConnectedEvent(object value0, DeviceBaseInfoEventArgs value1)
+		protected virtual void raise_DeviceConnectedEvent(object sender, DeviceBaseInfoEventArgs args)
 		{
-			m_deviceConnectedEvent?.Invoke(value0, value1);
+			m_deviceConnectedEvent?.Invoke(sender, args);
 		}
 
 		public virtual event DeviceStatusChangedEventHandler DeviceStatusChangedEvent
@@ -72,9 +72,9 @@ namespace AndroidProc
 		}
 
 		[SpecialName]
-		protected virtual void raise_DeviceStatusChangedEvent(object value0, DeviceBaseInfoEventArgs value1)
+		protected virtual void raise_DeviceStatusChangedEvent(object sender, DeviceBaseInfoEventArgs args)
 		{
-			m_deviceStatusChangedEvent?.Invoke(value0, value1);
+			m_deviceStatusChangedEvent?.Invoke(sender, args);
 		}
 
 		public virtual event DeviceDisconnectedEventHandler DeviceDisconnectedEvent
@@ -92,9 +92,9 @@ namespace AndroidProc
 		}
 
 		[SpecialName]
-		protected virtual void raise_DeviceDisconnectedEvent(object value0, DeviceBaseInfoEventArgs value1)
+		protected virtual void raise_DeviceDisconnectedEvent(object sender, DeviceBaseInfoEventArgs args)
 		{
-			m_deviceDisconnectedEvent?.Invoke(value0, value1);
+			m_deviceDisconnectedEvent?.Invoke(sender, args);
 		}
 
 		public virtual event ActiveDeviceChangedEventHandler ActiveDeviceChangedEvent
@@ -112,9 +112,9 @@ namespace AndroidProc
 		}
 
 		[SpecialName]
-		protected virtual void raise_ActiveDeviceChangedEvent(object value0, DeviceBaseInfoEventArgs value1)
+		protected virtual void raise_ActiveDeviceChangedEvent(object sender, DeviceBaseInfoEventArgs args)
 		{
-			m_activeDeviceChangedEvent?.Invoke(value0, value1);
+			m_activeDeviceChangedEvent?.Invoke(sender, args);
 		}
 
 		public virtual Dictionary<string, DeviceBaseInfo> Devices => m_devices;
@@ -142,25 +142,24 @@ namespace AndroidProc
 		/// </summary>
 		public virtual void AddDevice(string key, DeviceListenerMessage msg, DeviceStatus status)
 		{
-			System.Exception ex = null;
 			System.Threading.Monitor.Enter(g_addLock);
 			try
 			{
 				AndroidProcLog.Info("DM", "add device star,key:" + key);
 				if (m_devices.ContainsKey(key))
 				{
-					DeviceBaseInfo deviceBaseInfo2 = m_devices[key];
-					DeviceListenerMessage2DeviceBaseInfo(msg, status, ref deviceBaseInfo2);
+					DeviceBaseInfo deviceBaseInfo = m_devices[key];
+					DeviceListenerMessage2DeviceBaseInfo(msg, status, ref deviceBaseInfo);
 					// A status event fires only for the current device; any other device may
 					// become current through an automatic switch.
-					if (deviceBaseInfo2 == m_currentDevice)
+					if (deviceBaseInfo == m_currentDevice)
 					{
 						raise_DeviceStatusChangedEvent(this, new DeviceBaseInfoEventArgs(key, m_devices[key]));
 						AndroidProcLog.Info("DM", "Device Status Changed event");
 					}
 					else
 					{
-						AutoSwitchAuthDevice(key, deviceBaseInfo2, status);
+						AutoSwitchAuthDevice(key, deviceBaseInfo, status);
 					}
 				}
 				else
@@ -182,9 +181,8 @@ namespace AndroidProc
 				}
 				AndroidProcLog.Info("DM", "add device end");
 			}
-			catch (System.Exception ex2)
+			catch (System.Exception ex)
 			{
-				ex = ex2;
 				AndroidProcLog.Error("DM", ex.Message);
 			}
 			finally
@@ -210,10 +208,9 @@ namespace AndroidProc
 					{
 						// The replacement is the first entry in dictionary order, with no
 						// priority.
-						KeyValuePair<string, DeviceBaseInfo> first = Enumerable.FirstOrDefault(m_devices);
-						DeviceBaseInfo value = first.Value;
-						m_currentDevice = value;
-						raise_ActiveDeviceChangedEvent(this, new DeviceBaseInfoEventArgs(first.Key, value));
+						KeyValuePair<string, DeviceBaseInfo> first = m_devices.FirstOrDefault();
+						m_currentDevice = first.Value;
+						raise_ActiveDeviceChangedEvent(this, new DeviceBaseInfoEventArgs(first.Key, first.Value));
 						AndroidProcLog.Info("DM", "delete current device, acive deviceChanged");
 					}
 					else
